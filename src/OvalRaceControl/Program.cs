@@ -57,10 +57,6 @@ namespace OvalRaceControl
         LfsButton thirtyPenalty = new LfsButton(11);
         LfsButton fortyfivePenalty = new LfsButton(12);
 
-        /// <summary>
-        /// Id 13 is tested literally in handler_ButtonClick, so renumbering any button means
-        /// editing the numeric checks there too.
-        /// </summary>
         LfsButton closeMenu = new LfsButton(13);
 
         LfsButton header = new LfsButton(14);
@@ -339,12 +335,12 @@ namespace OvalRaceControl
         {
             // Removes ids 3 to 17 (the panel) only for the admin who clicked; the status labels 1
             // and 2 stay on screen.
-            if (e.ButtonId == 13)
-                for (int i = 3; i <= 17; i++)
+            if (e.ButtonId == closeMenu.Id)
+                for (int i = openPit.Id; i <= penaltyHeader.Id; i++)
                 {
                     handler.DeleteButton((byte)i, e.ConnectionId);
                 }
-            if (e.ButtonId == 3)
+            if (e.ButtonId == openPit.Id)
             {
                 PitLane.TextColor = ButtonTextColor.Gray;
                 PitLane.Text = pitOpenText;
@@ -365,7 +361,7 @@ namespace OvalRaceControl
                 System.Threading.Thread.Sleep(rcmClear);
                 handler.SendMessage("/rcc_all");
             }
-            if (e.ButtonId == 4)
+            if (e.ButtonId == closedPit.Id)
             {
                 PitLane.TextColor = ButtonTextColor.Light;
                 PitLane.Text = pitClosedText;
@@ -381,7 +377,7 @@ namespace OvalRaceControl
                 System.Threading.Thread.Sleep(rcmClear);
                 handler.SendMessage("/rcc_all");
             }
-            if (e.ButtonId == 5)
+            if (e.ButtonId == greenTrack.Id)
                 {
                     TrackCond.TextColor = ButtonTextColor.Gray;
                     TrackCond.Text = greenTrackText;
@@ -397,7 +393,7 @@ namespace OvalRaceControl
                     System.Threading.Thread.Sleep(rcmClear);
                     handler.SendMessage("/rcc_all");
                 }
-            if (e.ButtonId == 6)
+            if (e.ButtonId == yellowTrack.Id)
                 {
                     TrackCond.TextColor = ButtonTextColor.Yellow;
                     TrackCond.Text = yellowTrackText;
@@ -413,7 +409,7 @@ namespace OvalRaceControl
                     System.Threading.Thread.Sleep(rcmClear);
                     handler.SendMessage("/rcc_all");
                 }
-            if (e.ButtonId == 7)
+            if (e.ButtonId == redTrack.Id)
                 {
                     TrackCond.TextColor = ButtonTextColor.Light;
                     TrackCond.Text = redTrackText;
@@ -432,7 +428,7 @@ namespace OvalRaceControl
             // Penalty buttons act as a radio group: the chosen one turns blue and all five are
             // re-sent, but only to the clicking admin, so other open panels keep their old
             // highlight until refreshed.
-            if (e.ButtonId == 8)
+            if (e.ButtonId == noPenalty.Id)
             {
                 penalty = 0;
 				noPenalty.TextColor = ButtonTextColor.Blue;
@@ -446,7 +442,7 @@ namespace OvalRaceControl
 				handler.ShowButton(thirtyPenalty, e.ConnectionId);
 				handler.ShowButton(fortyfivePenalty, e.ConnectionId);
             }
-            if (e.ButtonId == 9)
+            if (e.ButtonId == dtPenalty.Id)
             {
                 penalty = 1;
 				noPenalty.TextColor = ButtonTextColor.Black;
@@ -460,7 +456,7 @@ namespace OvalRaceControl
 				handler.ShowButton(thirtyPenalty, e.ConnectionId);
 				handler.ShowButton(fortyfivePenalty, e.ConnectionId);
             }
-            if (e.ButtonId == 10)
+            if (e.ButtonId == sgPenalty.Id)
             {
                 penalty = 2;
 				noPenalty.TextColor = ButtonTextColor.Black;
@@ -474,7 +470,7 @@ namespace OvalRaceControl
 				handler.ShowButton(thirtyPenalty, e.ConnectionId);
 				handler.ShowButton(fortyfivePenalty, e.ConnectionId);
             }
-            if (e.ButtonId == 11)
+            if (e.ButtonId == thirtyPenalty.Id)
             {
                 penalty = 30;
 				noPenalty.TextColor = ButtonTextColor.Black;
@@ -488,7 +484,7 @@ namespace OvalRaceControl
 				handler.ShowButton(thirtyPenalty, e.ConnectionId);
 				handler.ShowButton(fortyfivePenalty, e.ConnectionId);	
             }
-            if (e.ButtonId == 12)
+            if (e.ButtonId == fortyfivePenalty.Id)
             {
                 penalty = 45;
 				noPenalty.TextColor = ButtonTextColor.Black;
