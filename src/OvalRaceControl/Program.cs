@@ -327,8 +327,8 @@ namespace OvalRaceControl
         { //sets the players playerid
             if (racerDatabase.ContainsKey(e.ConnectionId))
             {
-                lfsracer newracer = (lfsracer)racerDatabase[e.ConnectionId];
-                newracer.playerid = e.PlayerId;
+                lfsracer racer = (lfsracer)racerDatabase[e.ConnectionId];
+                racer.playerid = e.PlayerId;
             }
         }
         void handler_ButtonClick(InSimHandler sender, ButtonClick e)
