@@ -59,7 +59,7 @@ namespace INI
             StringBuilder temp = new StringBuilder(255);
             // An empty default means a missing section or key reads as an empty string rather than
             // failing; the returned length is unused.
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, path);
+            GetPrivateProfileString(Section, Key, "", temp, 255, path);
             return temp.ToString();
         }
     }
