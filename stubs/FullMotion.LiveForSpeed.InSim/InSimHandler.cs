@@ -162,8 +162,7 @@ namespace FullMotion.LiveForSpeed.InSim
             try
             {
                 byte[] isi = Packet(44, 1, 1, 0);
-                int flags = c.MultiCarTracking ? 32 : 16;
-                isi[6] = (byte)flags;
+                isi[6] = (byte)(c.MultiCarTracking ? 32 : 16);
                 isi[9] = (byte)c.Prefix;
                 isi[10] = (byte)c.TrackingInterval;
                 isi[11] = (byte)(c.TrackingInterval >> 8);
